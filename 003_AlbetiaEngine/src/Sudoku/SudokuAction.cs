@@ -1,0 +1,12 @@
+namespace Albetia.Engine.Sudoku;
+/// <summary>What a move does.</summary>
+public enum SudokuAction : byte {
+    /// <summary>Enter the candidate's digit as the cell's answer.</summary>
+    Place,
+
+    /// <summary>Empty the cell, digit and notes.</summary>
+    Clear,
+
+    /// <summary>Toggle one note.</summary>
+    Note,
+}
