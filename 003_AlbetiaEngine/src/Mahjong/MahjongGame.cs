@@ -5,12 +5,6 @@ using Albetia.Engine.Randomness;
 
 namespace Albetia.Engine.Mahjong;
 
-public enum MahjongAction
-{
-    Pair,
-    Shuffle,
-}
-
 public readonly record struct MahjongRequest(MahjongAction Action, int A = -1, int B = -1)
 {
     public static MahjongRequest Shuffle => new(MahjongAction.Shuffle);

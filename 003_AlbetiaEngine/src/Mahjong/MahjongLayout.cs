@@ -4,19 +4,6 @@ using System.Collections.Generic;
 namespace Albetia.Engine.Mahjong;
 
 /// <summary>
-/// One place a tile can go in a stack. Positions are in half-tile steps, so a
-/// tile is two wide and two deep and can sit across the tiles below it.
-/// </summary>
-public readonly record struct TilePosition(int X, int Y, int Z)
-{
-    /// <summary>Whether two tiles in the same level overlap.</summary>
-    public bool Overlaps(TilePosition other)
-        => Z == other.Z
-        && Math.Abs(X - other.X) < 2
-        && Math.Abs(Y - other.Y) < 2;
-}
-
-/// <summary>
 /// A mahjong layout: the places tiles go, and for each place which places lie
 /// above it, to its left and to its right.
 /// </summary>

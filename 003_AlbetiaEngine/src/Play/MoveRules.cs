@@ -237,7 +237,7 @@ public static class MoveRules
 
     private static bool IsPickableRun(Variant variant, Pile pile, int count)
     {
-        if (variant.RunPickup == RunPickup.NothingBelowTop)
+        if (variant.RunPickup == RunPickup.TopCardOnly)
         {
             return false;
         }

@@ -1,45 +1,6 @@
 namespace Albetia.Engine.Sudoku;
 
 /// <summary>
-/// What a player asks to do to one square. Placing a number clears the square's pencil marks and
-/// rubs that number out of the pencil marks in its row, column and box; placing the number already
-/// there takes it out again. Clearing takes out the number, or the pencil marks when there is none.
-/// A pencil mark is turned on or off, and is refused in a square that holds a number.
-/// </summary>
-public enum SudokuAction { Place, Clear, Note }
-
-/// <summary>
-/// One move the way a player asks for it: the square's index and the number or pencil mark to
-/// change it to, or none.
-/// </summary>
-/// <param name="Action">What to do to the square.</param>
-/// <param name="Square">The square's index (row * 9 + column), zero to eighty.</param>
-/// <param name="Value">The number to put down or the pencil mark to turn on or off, one to nine, or 0 for <see cref="SudokuAction.Clear"/>.</param>
-public readonly record struct SudokuRequest(SudokuAction Action, int Square, int Value);
-
-/// <summary>
-/// One square changing from one state to another: its number and its pencil marks (as a bitmask
-/// of candidates) before and after.
-/// </summary>
-public record struct SudokuStep(int Square, int OldDigit, int NewDigit, int OldNotes, int NewNotes);
-
-/// <summary>
-/// One thing a player did: what was asked for and the changes it made, kept whole so a move can be
-/// taken back or played again.
-/// </summary>
-public sealed class SudokuMove(SudokuRequest request, IReadOnlyList<SudokuStep> steps)
-{
-    /// <summary>What was asked for.</summary>
-    public SudokuRequest Request { get; } = request;
-
-    /// <summary>The changes made, each one square rewritten.</summary>
-    public IReadOnlyList<SudokuStep> Steps { get; } = steps;
-
-    /// <summary>The same changes the other way about, for taking the move back.</summary>
-    public IReadOnlyList<SudokuStep> InverseSteps { get; } = [.. steps.Select(step => new SudokuStep(step.Square, step.NewDigit, step.OldDigit, step.NewNotes, step.OldNotes))];
-}
-
-/// <summary>
 /// A game of Sudoku at one of the levels: the 81 squares being filled in, with pencil marks, undo
 /// and redo. The squares the game was dealt with are given and never changed by anything a player
 /// asks for.

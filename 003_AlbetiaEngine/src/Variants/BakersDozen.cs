@@ -17,7 +17,7 @@ public static class BakersDozen
     /// </summary>
     private static GameState Deal(Variant variant, int dealNumber)
     {
-        Card[] deck = Deck.Shuffled(new Pcg32((ulong)dealNumber, 0x42414B45u), decksOfCards: 1);
+        Card[] deck = Deck.Shuffled(new Pcg32((ulong)dealNumber, 0x42414B45u), decks: 1);
         GameState game = variant.CreateEmptyState();
         for (int column = 0; column < 13; column++)
         {

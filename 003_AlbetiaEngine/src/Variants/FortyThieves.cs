@@ -18,7 +18,7 @@ public static class FortyThieves
     /// </summary>
     private static GameState Deal(Variant variant, int dealNumber)
     {
-        Card[] deck = Deck.Shuffled(new Pcg32((ulong)dealNumber, DealStream), decksOfCards: 2);
+        Card[] deck = Deck.Shuffled(new Pcg32((ulong)dealNumber, DealStream), decks: 2);
         GameState game = variant.CreateEmptyState();
         int next = 0;
         for (int row = 0; row < 4; row++)

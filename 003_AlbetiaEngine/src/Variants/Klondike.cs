@@ -34,7 +34,7 @@ public static class Klondike
     /// </summary>
     private static GameState Deal(Variant variant, int dealNumber)
     {
-        Card[] deck = Deck.Shuffled(new Pcg32((ulong)dealNumber, 0x4B4C4F4Eu), decksOfCards: 1);
+        Card[] deck = Deck.Shuffled(new Pcg32((ulong)dealNumber, 0x4B4C4F4Eu), decks: 1);
         GameState game = variant.CreateEmptyState();
         int next = 0;
         // The outer loop counts rows and the inner one columns, whatever the names say.

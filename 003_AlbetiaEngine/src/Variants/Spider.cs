@@ -44,7 +44,7 @@ public static class Spider
     /// </summary>
     private static GameState Deal(Variant variant, int dealNumber, int suitsInPlay)
     {
-        Card[] deck = Deck.Ordered(decksOfCards: 2);
+        Card[] deck = Deck.Ordered(decks: 2);
         for (int index = 0; index < deck.Length; index++)
             deck[index] = deck[index] with { Suit = Fold(deck[index].Suit, suitsInPlay) };
         Shuffle.FisherYates(deck.AsSpan(), new Pcg32((ulong)dealNumber, 0x53504944u));

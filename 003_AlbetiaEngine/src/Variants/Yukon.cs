@@ -20,7 +20,7 @@ public static class Yukon
     /// </summary>
     private static GameState Deal(Variant variant, int dealNumber)
     {
-        Card[] deck = Deck.Shuffled(new Pcg32((ulong)dealNumber, 0x59554B4Fu), decksOfCards: 1);
+        Card[] deck = Deck.Shuffled(new Pcg32((ulong)dealNumber, 0x59554B4Fu), decks: 1);
         GameState game = variant.CreateEmptyState();
         int next = 0;
         for (int column = 0; column < 7; column++)
