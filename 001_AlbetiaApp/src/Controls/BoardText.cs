@@ -21,7 +21,7 @@ public static class BoardText
 	{
 		// Size is rounded to two decimals so sizes differing only by float noise share one cache
 		// entry; the rounded value is also the size actually laid out.
-		var key = (text, Math.Round(size, 2), brush, isBold);
+		var key = (text, Size: Math.Round(size, 2), brush, isBold);
 		if (!Cache.TryGetValue(key, out var formatted))
 		{
 			// Once more than 600 layouts are held the whole cache is dropped rather than evicted

@@ -250,7 +250,7 @@ public static class CardPainter
 	{
 		// Same keying as the board text cache but without a weight, since this cache always uses
 		// the bold index typeface.
-		var key = (text, Math.Round(size, 2), brush);
+		var key = (text, Size: Math.Round(size, 2), brush);
 		if (!TextCache.TryGetValue(key, out var formatted))
 		{
 			// The cache is cleared wholesale past 400 entries to bound memory.

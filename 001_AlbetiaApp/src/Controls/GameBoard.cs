@@ -242,8 +242,8 @@ public sealed partial class GameBoard : Control
             // draws every card.
             int top = pile.Fan switch
             {
-                Fan.WasteSpread => TopStill(model, flying),
-                Fan.FannedRight => Math.Max(0, Math.Min(TopStill(model, flying), model.Count - pile.FanLimit)),
+                Fan.None => TopStill(model, flying),
+                Fan.Right => Math.Max(0, Math.Min(TopStill(model, flying), model.Count - pile.FanLimit)),
                 _ => 0
             };
 
@@ -271,7 +271,7 @@ public sealed partial class GameBoard : Control
             {
                 DrawEmpty(aContext, game, pile, palette, counterSize);
             }
-            else if (pile.Id.Kind == PileKind.Stock && game.Variant.StockDeal == StockDeal.ByColumns)
+            else if (pile.Id.Kind == PileKind.Stock && game.Variant.StockDeal == StockDeal.OneToEachColumn)
             {
                 // How many rounds the stock still deals across the columns.
                 int pile0 = (model.Count + state.Tableau.Count - 1) / state.Tableau.Count;
@@ -526,7 +526,7 @@ public sealed partial class GameBoard : Control
 
     private void OnBoardChanged(object? aSender, BoardChange aChange)
     {
-        if (aChange.Kind == BoardChangeKind.Move && aChange.Steps != null)
+        if (aChange.Kind == BoardChangeKind.Moved && aChange.Steps != null)
         {
             Animate(aChange.Steps);
         }
@@ -854,7 +854,7 @@ public sealed partial class GameBoard : Control
         {
             // The outline is inflated slightly so that scrolling keeps the cursor frame visible,
             // not only the card.
-            BringIntoView(ToRect(CursorRect(session.Game.State, _layout, hit)).Inflate(_layout.CardWidth * 0.1));
+            this.BringIntoView(ToRect(CursorRect(session.Game.State, _layout, hit)).Inflate(_layout.CardWidth * 0.1));
         }
 
         _moving.InvalidateVisual();
@@ -975,21 +975,21 @@ public sealed partial class GameBoard : Control
         if (aPile.Id.Kind == PileKind.Stock
             && state.Waste is { IsEmpty: false }
             && (variant.MaxStockRecycles is not { } recycles
-                || state[GameCounter.StockRecyclesUsed] < recycles))
+                || state[GameCounter.StockRecycles] < recycles))
         {
             CardPainter.DrawRecycleSlot(aContext, slot, aPalette);
             return;
         }
 
-        if (!aPile.ShowEmpty)
+        if (!aPile.Anchors)
         {
             return;
         }
 
         string? label = aPile.Id.Kind switch
         {
-            PileKind.Foundation => variant.FoundationBuild == FoundationBuild.AceThroughKing ? "K–A" : "A",
-            PileKind.Tableau when variant.EmptyTableau == EmptyTableau.KingOnly => "K",
+            PileKind.Foundation => variant.FoundationBuild == FoundationBuild.CompleteRuns ? "K–A" : "A",
+            PileKind.Tableau when variant.EmptyTableau == EmptyTableau.KingsOnly => "K",
             _ => null
         };
 
@@ -1050,7 +1050,7 @@ public sealed partial class GameBoard : Control
         // The outline always reaches the top card. In a column fanned down it starts from the card
         // under the cursor, covering every card that would be carried.
         BoxRect card = aLayout.CardRect(pile, pile.Count - 1);
-        BoxRect carried = aLayout[aHit.Pile].Fan == Fan.FannedDown
+        BoxRect carried = aLayout[aHit.Pile].Fan == Fan.Down
             ? aLayout.CardRect(pile, Math.Min(aHit.CardIndex, pile.Count - 1))
             : card;
 

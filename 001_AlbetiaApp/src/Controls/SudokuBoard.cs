@@ -160,18 +160,18 @@ namespace Albetia.App.Controls
                     session.Press((int)e.Key - (int)Key.NumPad1 + 1);
                     break;
                 case Key.Left:
-                    session.MoveSelection(-1, 0);
-                    break;
-                case Key.Right:
-                    session.MoveSelection(1, 0);
-                    break;
-                case Key.Up:
                     session.MoveSelection(0, -1);
                     break;
-                case Key.Down:
+                case Key.Right:
                     session.MoveSelection(0, 1);
                     break;
-                case Key.Delete or Key.Back or Key.Space:
+                case Key.Up:
+                    session.MoveSelection(-1, 0);
+                    break;
+                case Key.Down:
+                    session.MoveSelection(1, 0);
+                    break;
+                case Key.Delete or Key.Back or Key.Space or Key.D0 or Key.NumPad0:
                     session.Clear();
                     break;
                 case Key.N:
@@ -267,7 +267,7 @@ namespace Albetia.App.Controls
                     bool clash = game.Clashes(index);
                     IBrush ink = clash ? palette.Clash : game.IsGiven(index) ? palette.Given : palette.Entered;
                     BoardText.DrawCentred(context, value.ToString(CultureInfo.InvariantCulture),
-                        rect, layout.DigitFontSize, ink, bold: true);
+                        rect, layout.DigitFontSize, ink, isBold: true);
                     if (clash)
                     {
                         double stroke = Math.Max(2, square * 0.05);
@@ -289,7 +289,7 @@ namespace Albetia.App.Controls
                         var cell = new Rect(rect.X + ((digit - 1) % 3) * third,
                             rect.Y + ((digit - 1) / 3) * third, third, third);
                         BoardText.DrawCentred(context, digit.ToString(CultureInfo.InvariantCulture),
-                            cell, layout.NoteFontSize, palette.Note, bold: false);
+                            cell, layout.NoteFontSize, palette.Note, isBold: false);
                     }
                 }
             }
@@ -345,14 +345,14 @@ namespace Albetia.App.Controls
                 {
                     case SudokuKey.Clear:
                         context.DrawRectangle(palette.KeyFace, border, rect, radius, radius);
-                        BoardText.DrawCentred(context, "Clear", rect, layout.LabelFontSize, palette.KeyText, bold: true);
+                        BoardText.DrawCentred(context, "Clear", rect, layout.LabelFontSize, palette.KeyText, isBold: true);
                         break;
                     case SudokuKey.Notes:
                         context.DrawRectangle(session.NotesMode ? palette.NotesOn : palette.KeyFace,
                             session.NotesMode ? new Pen(palette.KeyText, Math.Max(2.5, square * 0.06)) : border,
                             rect, radius, radius);
                         BoardText.DrawCentred(context, session.NotesMode ? "Notes: on" : "Notes: off",
-                            rect, layout.LabelFontSize, palette.KeyText, bold: true);
+                            rect, layout.LabelFontSize, palette.KeyText, isBold: true);
                         break;
                     default:
                         int digit = (int)key.Key;
@@ -365,7 +365,7 @@ namespace Albetia.App.Controls
                         var keyBorder = inUse ? new Pen(palette.Entered, Math.Max(3, square * 0.07)) : border;
                         context.DrawRectangle(face, keyBorder, rect, radius, radius);
                         BoardText.DrawCentred(context, digit.ToString(CultureInfo.InvariantCulture),
-                            rect, layout.DigitFontSize, inUse || session.NotesMode ? palette.Entered : palette.KeyText, bold: true);
+                            rect, layout.DigitFontSize, inUse || session.NotesMode ? palette.Entered : palette.KeyText, isBold: true);
                         break;
                 }
             }

@@ -104,7 +104,7 @@ public static class TilePainter
         {
             switch (tile.Suit)
             {
-                case TileSuit.Dot: // 筒：几个同心环
+                case TileSuit.Circles: // 筒：几个同心环
                     ctx.DrawGeometry(ink, null, Circle);
                     return;
 
@@ -117,7 +117,7 @@ public static class TilePainter
                     ctx.DrawLine(node, new Point(28, 64), new Point(72, 64));
                     return;
 
-                case TileSuit.Character: // 万：横划 / 捺 / 竖钩
+                case TileSuit.Characters: // 万：横划 / 捺 / 竖钩
                     ctx.DrawGeometry(null, stroke, Wan);
                     return;
 

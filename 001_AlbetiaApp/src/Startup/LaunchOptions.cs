@@ -172,7 +172,7 @@ public sealed record LaunchOptions
                     var level = default(PrintLevel);
                     // An unreadable print value changes nothing and does not mark the display
                     // settings as given.
-                    if (PrintLevelSpec.TryParse(raw, ref level))
+                    if (PrintLevelSpec.TryParse(raw, out level))
                     {
                         options = options with { PrintLevel = level, HasDisplaySettings = true };
                     }

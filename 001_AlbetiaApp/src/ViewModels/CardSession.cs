@@ -73,7 +73,7 @@ public sealed class CardSession : GameSession, IBoardSession
         TapResult result = TapToMove.Tap(Game, _selection, pile, position);
         switch (result.Outcome)
         {
-            case TapOutcome.PickedUp:
+            case TapOutcome.Selected:
                 _selection = result.Selection;
                 Raise(new BoardChange(BoardChangeKind.Selection, null),
                     result.Message ?? PickedUp(result.Selection!.Value));

@@ -90,7 +90,7 @@ public sealed class MahjongSession : GameSession
             return;
         }
 
-        MahjongMove? move = Game.TryPlay(new MahjongRequest(MahjongAction.Pair, first, index), out string? refused);
+        MahjongMove? move = Game.TryPlay(new MahjongRequest(MahjongAction.Remove, first, index), out string? refused);
         if (move is not null)
         {
             Selected = null;
@@ -201,12 +201,11 @@ public sealed class MahjongSession : GameSession
     }
 
     private static List<(int, MahjongTile)> Removed(IReadOnlyList<MahjongStep> steps) =>
-        steps.Where(s => s.Before is not null).Select(s => (s.Place, s.Before!.Value)).ToList();
+        steps.Where(s => s.Before is not null && s.After is null).Select(s => (s.Place, s.Before!.Value)).ToList();
 
     private static string Plural(MahjongTile tile) => tile.Suit switch
     {
         TileSuit.Bamboo => tile.AccessibleName.ToLowerInvariant() + "s",
-        TileSuit.Dots => tile.AccessibleName.ToLowerInvariant() + "s",
         TileSuit.Flower => "flowers",
         TileSuit.Season => "seasons",
         _ => tile.AccessibleName.ToLowerInvariant().Replace(" of ", "s of ", StringComparison.Ordinal),

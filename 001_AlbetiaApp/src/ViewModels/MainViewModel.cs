@@ -88,7 +88,7 @@ public partial class MainViewModel : ObservableObject
     /// <summary>
     /// Any brand other than LargePrintGames shows the second name.
     /// </summary>
-    public string BrandName => Brand == Brand.LargePrintGames ? "Large Print Games" : "Do Not Disturb Me Games";
+    public string BrandName => Brand == Brand.WelriVel ? "Large Print Games" : "Do Not Disturb Me Games";
 
     /// <summary>
     /// Every game in the menu, with a heading before the first of each family.

@@ -1,6 +1,7 @@
 using System;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Controls.Primitives;
 using Avalonia.Input;
 using Avalonia.Interactivity;
@@ -39,7 +40,15 @@ public partial class MainView : UserControl
     }
 
     // Keep keyboard control on the play area once the view is shown.
-    protected override void OnLoaded(RoutedEventArgs a) { base.OnLoaded(a); FocusBoard(); }
+    protected override void OnLoaded(RoutedEventArgs a)
+    {
+        base.OnLoaded(a);
+        FocusBoard();
+        // The smoke test: the shell closes one frame after it first appears.
+        if (App.Options.ExitAfterFirstFrame)
+            TopLevel.GetTopLevel(this)?.RequestAnimationFrame(_ => TopLevel.GetTopLevel(this)?.RequestAnimationFrame(_ =>
+                (Application.Current?.ApplicationLifetime as IControlledApplicationLifetime)?.Shutdown()));
+    }
 
     /// <summary>Put keyboard control on the play area: the arrow keys move the cursor there.</summary>
     private void FocusBoard()
