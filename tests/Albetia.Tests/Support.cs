@@ -1,8 +1,13 @@
 using Albetia.App.Startup;
 using Albetia.Engine.Cards;
 using Albetia.Engine.Play;
+using Albetia.App.ViewModels;
+using Albetia.App.Views;
 using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Headless;
+using Avalonia.Input;
+using Avalonia.Threading;
 
 // The app's hooks (store, screen reader, links) are process-wide, so the tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -46,6 +51,7 @@ sealed class Host : IDisposable
     public Dictionary<string, string> Store { get; } = new();
     public List<string> Said { get; } = new();
     public List<string> Opened { get; } = new();
+    public List<string> Marks { get; } = new();
 
     public Host()
     {
@@ -53,6 +59,7 @@ sealed class Host : IDisposable
         GameStore.Save = (key, value) => Store[key] = value;
         ScreenReader.Announce = Said.Add;
         SiteLinks.Navigate = Opened.Add;
+        StartupProbe.Sink = (milestone, _) => Marks.Add(milestone);
     }
 
     public void Dispose()
@@ -61,16 +68,68 @@ sealed class Host : IDisposable
         GameStore.Save = null;
         ScreenReader.Announce = null;
         SiteLinks.Navigate = null;
+        StartupProbe.Sink = null;
     }
 }
 
 /// <summary>One headless Avalonia app for every test that drives a control.</summary>
 static class Ui
 {
-    static readonly HeadlessUnitTestSession Session = HeadlessUnitTestSession.StartNew(typeof(Ui));
+    static readonly HeadlessUnitTestSession Session = Start();
+
+    /// <summary>Starts the app as the browser start does, with focus announcements on as App turns them on for a listening reader.</summary>
+    static HeadlessUnitTestSession Start()
+    {
+        var session = HeadlessUnitTestSession.StartNew(typeof(Ui));
+        session.Dispatch(ScreenReader.SayFocusedControls, CancellationToken.None).GetAwaiter().GetResult();
+        return session;
+    }
+
+    /// <summary>The view model for an address and a page width, joined as Program joins them.</summary>
+    public static MainViewModel Open(string query, double width = 1280) =>
+        new(LaunchOptions.FromUrl("https://albetia.example/" + query) with { NarrowScreen = width < 600 });
 
     public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<Albetia.App.App>()
-        .UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = true });
+        .UseSkia()
+        .UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false })
+        .WithAtkinsonHyperlegible();
 
     public static void Run(Action test) => Session.Dispatch(test, CancellationToken.None).GetAwaiter().GetResult();
+
+    public static void Run(Func<Task> test) => Session.Dispatch(async () => { await test(); return 0; }, CancellationToken.None).GetAwaiter().GetResult();
+
+    /// <summary>The main view in a window, as the desktop lifetime shows it, laid out and focused on its board.</summary>
+    public static Window Show(MainViewModel model)
+    {
+        var window = new Window { Width = 1000, Height = 800, Content = new MainView(), DataContext = model };
+        window.Show();
+        Settle();
+        return window;
+    }
+
+    public static void Settle()
+    {
+        Dispatcher.UIThread.RunJobs();
+        AvaloniaHeadlessPlatform.ForceRenderTimerTick();
+        Dispatcher.UIThread.RunJobs();
+    }
+
+    public static T Find<T>(this Window window, string name) where T : Control =>
+        ((MainView)window.Content!).FindControl<T>(name)!;
+
+    /// <summary>A tap at a point of <paramref name="control"/>: a press and a release of the left button.</summary>
+    public static void Tap(this Window window, Control control, Point point)
+    {
+        var at = control.TranslatePoint(point, window)!.Value;
+        window.MouseDown(at, MouseButton.Left);
+        window.MouseUp(at, MouseButton.Left);
+        Settle();
+    }
+
+    public static void Press(this Window window, Key key)
+    {
+        window.KeyPress(key, RawInputModifiers.None, PhysicalKey.None, null);
+        window.KeyRelease(key, RawInputModifiers.None, PhysicalKey.None, null);
+        Settle();
+    }
 }
