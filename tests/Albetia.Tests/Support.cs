@@ -80,7 +80,7 @@ static class Ui
     /// <summary>Starts the app as the browser start does, with focus announcements on as App turns them on for a listening reader.</summary>
     static HeadlessUnitTestSession Start()
     {
-        var session = HeadlessUnitTestSession.StartNew(typeof(Ui));
+        var session = HeadlessUnitTestSession.StartNew(typeof(Ui), AvaloniaTestIsolationLevel.PerAssembly);
         session.Dispatch(ScreenReader.SayFocusedControls, CancellationToken.None).GetAwaiter().GetResult();
         return session;
     }
@@ -94,15 +94,31 @@ static class Ui
         .UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false })
         .WithAtkinsonHyperlegible();
 
-    public static void Run(Action test) => Session.Dispatch(test, CancellationToken.None).GetAwaiter().GetResult();
+    static readonly List<Window> Shown = new();
 
-    public static void Run(Func<Task> test) => Session.Dispatch(async () => { await test(); return 0; }, CancellationToken.None).GetAwaiter().GetResult();
+    public static void Run(Action test) => Run(() => { test(); return Task.CompletedTask; });
+
+    /// <summary>Runs a test on the UI thread, closing the windows it showed when it ends.</summary>
+    public static void Run(Func<Task> test) => Session.Dispatch(async () =>
+    {
+        try
+        {
+            await test();
+        }
+        finally
+        {
+            Shown.ForEach(window => window.Close());
+            Shown.Clear();
+        }
+        return 0;
+    }, CancellationToken.None).GetAwaiter().GetResult();
 
     /// <summary>The main view in a window, as the desktop lifetime shows it, laid out and focused on its board.</summary>
     public static Window Show(MainViewModel model)
     {
         var window = new Window { Width = 1000, Height = 800, Content = new MainView(), DataContext = model };
         window.Show();
+        Shown.Add(window);
         Settle();
         return window;
     }
