@@ -18,7 +18,7 @@ public partial class App : Application
     /// </summary>
     public static LaunchOptions Options { get; set; } = LaunchOptions.Default;
 
-    public static Func<WindowIcon?>? MainWindowIcon { get; } = null!;
+    public static Func<WindowIcon?>? MainWindowIcon { get; set; }
 
     public override void Initialize() => AvaloniaXamlLoader.Load(this);
 

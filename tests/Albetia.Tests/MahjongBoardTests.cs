@@ -7,6 +7,8 @@ using Avalonia;
 using Avalonia.Automation;
 using Avalonia.Controls;
 using Avalonia.Input;
+using Avalonia.Media;
+using Avalonia.Media.Imaging;
 
 namespace Albetia.Tests;
 
@@ -132,5 +134,21 @@ public class MahjongBoardTests
         session.Undo();
         session.Redo();
         Assert.All(changes, change => Assert.Empty(change.Removed));
+    });
+
+    [Fact]
+    public void ATileSideRunsStraightDownItsRightEdge() => Ui.Run(() =>
+    {
+        // A 60-wide tile at (10,10) with a side of 8: the bevel is 4.8, so the side's right edge
+        // stands at x 78 from y 22.8 down, and (76,26) lies on the side.
+        using var bitmap = new RenderTargetBitmap(new PixelSize(100, 110));
+        using (var context = bitmap.CreateDrawingContext())
+            TilePainter.DrawTile(context, new MahjongTile(TileSuit.Circles, 5), new Rect(10, 10, 60, 78), side: 8,
+                label: 12, MahjongPalette.Get(false), Brushes.White);
+        var pixel = new byte[4];
+        var pinned = System.Runtime.InteropServices.GCHandle.Alloc(pixel, System.Runtime.InteropServices.GCHandleType.Pinned);
+        bitmap.CopyPixels(new PixelRect(76, 26, 1, 1), pinned.AddrOfPinnedObject(), 4, 4);
+        pinned.Free();
+        Assert.Equal(new byte[] { 0x9A, 0xC7, 0xD9, 0xFF }, pixel);
     });
 }

@@ -51,6 +51,7 @@ public static class TilePainter
             // face.
             g.BeginFigure(new Point(cell.Right - cut, cell.Y), true);
             g.LineTo(new Point(cell.Right + side - cut, cell.Y + side));
+            g.LineTo(new Point(cell.Right + side, cell.Y + side + cut));
             g.LineTo(new Point(cell.Right + side, cell.Bottom + side - cut));
             g.LineTo(new Point(cell.Right + side - cut, cell.Bottom + side));
             g.LineTo(new Point(cell.X + side, cell.Bottom + side));
