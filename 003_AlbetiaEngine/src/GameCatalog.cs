@@ -40,6 +40,7 @@ public static class GameCatalog
     /// </summary>
     public static GameFamily? FindFamily(string id) => id?.Trim().ToLowerInvariant() switch
     {
+        "solitaire" => GameFamily.Solitaire,
         "sudoku" => GameFamily.Sudoku,
         "mahjong" => GameFamily.Mahjong,
         _ => null,

@@ -159,6 +159,6 @@ public sealed class MahjongBoardLayout
         // layout's minimum corner in by the 0.2 margin.
         var originX = Math.Max(0, (viewportWidth - width) / 2) + ((0.2 - minX) * tileWidth);
         var originY = (scrollable ? Math.Max(0, (viewportHeight - height) / 2) : 0) + ((0.2 - minY) * tileWidth);
-        return new(printLevel, tileWidth, originX, originY, Math.Max(viewportWidth, width), Math.Max(scrollable ? viewportHeight : 0, originY + height));
+        return new(printLevel, tileWidth, originX, originY, Math.Max(viewportWidth, width), Math.Max(scrollable ? viewportHeight : 0, height));
     }
 }
