@@ -9,6 +9,7 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
+using System.Runtime.InteropServices;
 
 namespace Albetia.Tests;
 
@@ -146,7 +147,7 @@ public class MahjongBoardTests
             TilePainter.DrawTile(context, new MahjongTile(TileSuit.Circles, 5), new Rect(10, 10, 60, 78), side: 8,
                 label: 12, MahjongPalette.Get(false), Brushes.White);
         var pixel = new byte[4];
-        var pinned = System.Runtime.InteropServices.GCHandle.Alloc(pixel, System.Runtime.InteropServices.GCHandleType.Pinned);
+        var pinned = GCHandle.Alloc(pixel, GCHandleType.Pinned);
         bitmap.CopyPixels(new PixelRect(76, 26, 1, 1), pinned.AddrOfPinnedObject(), 4, 4);
         pinned.Free();
         Assert.Equal(new byte[] { 0x9A, 0xC7, 0xD9, 0xFF }, pixel);
