@@ -48,6 +48,7 @@ public class CardTableTests
         var window = Ui.Show(model);
         var board = window.Find<GameBoard>("Board");
         var session = model.CardSession;
+        Ui.SettleUntil(() => host.Marks.Contains("board-rendered"));
         Assert.Contains("board-rendered", host.Marks);
 
         window.Tap(board, Centre(board, session, PileId.Tableau(from)));

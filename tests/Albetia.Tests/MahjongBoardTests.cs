@@ -42,6 +42,7 @@ public class MahjongBoardTests
         Ui.Settle();
         var game = model.MahjongSession.Game;
         Assert.Equal("mahjong-pyramid", game.Layout.Id);
+        Ui.SettleUntil(() => host.Marks.Contains("board-rendered"));
         Assert.Contains("board-rendered", host.Marks);
 
         var a = Places(game).First(place => game.FreeMatches(place).Any(match => Face(board, game, match) is not null) && Face(board, game, place) is not null);

@@ -130,6 +130,16 @@ static class Ui
         Dispatcher.UIThread.RunJobs();
     }
 
+    /// <summary>Settles frame after frame, for at most a second, until <paramref name="done"/> holds: a first frame is reported on the frame after it.</summary>
+    public static void SettleUntil(Func<bool> done)
+    {
+        for (var tries = 0; tries < 50 && !done(); tries++)
+        {
+            Thread.Sleep(20);
+            Settle();
+        }
+    }
+
     public static T Find<T>(this Window window, string name) where T : Control =>
         ((MainView)window.Content!).FindControl<T>(name)!;
 
