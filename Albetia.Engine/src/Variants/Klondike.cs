@@ -28,8 +28,8 @@ public static class Klondike
     };
 
     /// <summary>
-    /// Row by row across the remaining columns: column n gets n+1 cards, and only the first card
-    /// placed in each column is face up, being its last one. That uses 28 cards and leaves 24 for
+    /// Row by row across the remaining columns: column n gets n+1 cards, and only the last card
+    /// placed in each column, the first of its row, is face up. That uses 28 cards and leaves 24 for
     /// the stock.
     /// </summary>
     private static GameState Deal(Variant variant, int dealNumber)
@@ -37,10 +37,9 @@ public static class Klondike
         Card[] deck = Deck.Shuffled(new Pcg32((ulong)dealNumber, 0x4B4C4F4Eu), decks: 1);
         GameState game = variant.CreateEmptyState();
         int next = 0;
-        // The outer loop counts rows and the inner one columns, whatever the names say.
-        for (int column = 0; column < 7; column++)
-            for (int row = column; row < 7; row++)
-                game.Tableau[row].Add(deck[next++], faceUp: row == column);
+        for (int row = 0; row < 7; row++)
+            for (int column = row; column < 7; column++)
+                game.Tableau[column].Add(deck[next++], faceUp: column == row);
         while (next < deck.Length)
             game.Stock.Add(deck[next++], faceUp: false);
         return game;

@@ -23,12 +23,12 @@ public static class Yukon
         Card[] deck = Deck.Shuffled(new Pcg32((ulong)dealNumber, 0x59554B4Fu), decks: 1);
         GameState game = variant.CreateEmptyState();
         int next = 0;
-        for (int column = 0; column < 7; column++)
-            for (int row = column; row < 7; row++)
-                game.Tableau[row].Add(deck[next++], faceUp: row == column);
-        for (int repeat = 0; repeat < 4; repeat++)
-            for (int row = 1; row < 7; row++)
-                game.Tableau[row].Add(deck[next++], faceUp: true);
+        for (int row = 0; row < 7; row++)
+            for (int column = row; column < 7; column++)
+                game.Tableau[column].Add(deck[next++], faceUp: column == row);
+        for (int row = 0; row < 4; row++)
+            for (int column = 1; column < 7; column++)
+                game.Tableau[column].Add(deck[next++], faceUp: true);
         return game;
     }
 
