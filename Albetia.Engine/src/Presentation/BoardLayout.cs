@@ -108,10 +108,10 @@ public sealed class BoardLayout
                 if (overflow > 0.5)
                 {
                     // Still taller than the viewport: flatten the card just enough to take the overflow back.
-                    var carried = twoRow.CardAspectRatio - overflow / (2 * twoRow.CardWidth);
+                    var aspect = twoRow.CardAspectRatio - overflow / (2 * twoRow.CardWidth);
                     // The ratio is never pushed below 1, so a card never ends up wider than it is
                     // tall, even if some overflow remains.
-                    twoRow = twoRow with { CardAspectRatio = Math.Max(1, carried) };
+                    twoRow = twoRow with { CardAspectRatio = Math.Max(1, aspect) };
                 }
 
                 tableau = twoRow;
@@ -120,15 +120,15 @@ public sealed class BoardLayout
         }
 
         // Columns per tableau row, rounded up. With 7 columns in 2 rows, that gives 4 and 3.
-        var columns2 = (columns + rows - 1) / rows;
+        var columnsPerRow = (columns + rows - 1) / rows;
         var cardWidth = tableau.CardWidth;
         var cardHeight = tableau.CardHeight;
         var piles = new Dictionary<PileId, PileLayout>();
 
         // The stock / waste, cells and foundations sit above the tableau, one slot per tableau column.
-        var topGroups = TopGroups(variant, state, columns2);
+        var topGroups = TopGroups(variant, state, columnsPerRow);
         var topY = tableau.TopRowY;
-        var placements = PlaceGroups(topGroups, columns2);
+        var placements = PlaceGroups(topGroups, columnsPerRow);
         var topRows = 0;
         foreach (var (_, _, topRow) in placements)
         {
@@ -148,23 +148,23 @@ public sealed class BoardLayout
             // Stacked top rows are separated by a gap of 0.06 card widths.
             var y = topY + topRow * (topHeight + 0.06 * cardWidth);
             var at = column;
-            foreach (var (id, w) in groups)
+            foreach (var (id, span) in groups)
             {
                 var slot = new BoxRect(tableau.ColumnX(at), y, cardWidth, topHeight);
 
                 // A wide foundation block spreads every foundation evenly across the columns it spans.
-                if (id.Kind == PileKind.Foundation && w > 1)
+                if (id.Kind == PileKind.Foundation && span > 1)
                 {
-                    var columnCount = state.Foundations.Count;
+                    var foundationCount = state.Foundations.Count;
                     // Spacing between foundations spread across the block. Max(1, ...) avoids
                     // dividing by zero when there is a single foundation.
-                    var outer = (tableau.ColumnX(at + w - 1) - tableau.ColumnX(at)) / Math.Max(1, columnCount - 1);
-                    for (var i = 0; i < columnCount; i++)
+                    var spacing = (tableau.ColumnX(at + span - 1) - tableau.ColumnX(at)) / Math.Max(1, foundationCount - 1);
+                    for (var i = 0; i < foundationCount; i++)
                     {
                         var pileId = PileId.Foundation(i);
                         piles[pileId] = new PileLayout(
                             pileId,
-                            slot with { X = slot.X + i * outer },
+                            slot with { X = slot.X + i * spacing },
                             Fan.None,
                             FanLimit: 1,
                             FanStep: 0,
@@ -172,11 +172,11 @@ public sealed class BoardLayout
                             Anchors: i == 0);
                     }
                 }
-                else if (id.Kind == PileKind.Waste && w > 1)
+                else if (id.Kind == PileKind.Waste && span > 1)
                 {
                     // The waste fans at least 2 cards, so fanLimit - 1 is never zero.
                     var fanLimit = Math.Max(2, variant.DrawCount);
-                    var step = (tableau.ColumnX(at + w - 1) - tableau.ColumnX(at)) / (fanLimit - 1);
+                    var step = (tableau.ColumnX(at + span - 1) - tableau.ColumnX(at)) / (fanLimit - 1);
 
                     piles[id] = new PileLayout(
                         id,
@@ -199,7 +199,7 @@ public sealed class BoardLayout
                         Anchors: true);
                 }
 
-                at += w;
+                at += span;
             }
 
             placed = Math.Max(placed, topRow + 1);
@@ -216,8 +216,8 @@ public sealed class BoardLayout
         var rowY = tableauY;
         for (var row = 0; row < rows; row++)
         {
-            var first = row * columns2;
-            var last = Math.Min(columns, first + columns2);
+            var first = row * columnsPerRow;
+            var last = Math.Min(columns, first + columnsPerRow);
             var extent = columnExtent;
             for (var c = first; c < last; c++)
             {
@@ -247,7 +247,7 @@ public sealed class BoardLayout
         // The trailing 0.2 gap is removed and a 0.1 bottom margin is added.
         var height = rowY - 0.2 * cardWidth + 0.1 * cardWidth;
         var width = Math.Max(request.ViewportWidth, tableau.ContentWidth);
-        return new BoardLayout(tableau, rows, columns2, topHeight, piles, width, height);
+        return new BoardLayout(tableau, rows, columnsPerRow, topHeight, piles, width, height);
     }
 
     /// <summary>The rect of the card at <paramref name="index"/> in the pile, following the pile's fan.</summary>

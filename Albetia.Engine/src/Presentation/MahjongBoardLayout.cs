@@ -142,23 +142,23 @@ public sealed class MahjongBoardLayout
         }
 
         const double pad = 0.2 * 2;
-        var hand = maxX - minX + pad;
-        var vertical = maxY - minY + pad;
+        var widthUnits = maxX - minX + pad;
+        var heightUnits = maxY - minY + pad;
         // A non-positive or infinite height means the board scrolls vertically, so only the width
         // limits tile size.
-        var scrollable = viewportHeight > 0 && !double.IsInfinity(viewportHeight);
-        var tileWidth = Math.Min(viewportWidth / hand, scrollable ? viewportHeight / vertical : double.PositiveInfinity);
+        var heightLimited = viewportHeight > 0 && !double.IsInfinity(viewportHeight);
+        var tileWidth = Math.Min(viewportWidth / widthUnits, heightLimited ? viewportHeight / heightUnits : double.PositiveInfinity);
         tileWidth = Math.Min(tileWidth, 110);
         // The minimum size is applied last, so the label target wins over both the fit and the
         // 110px cap. For example, a target of 32px needs a tile width of about 53.3.
         tileWidth = Math.Max(tileWidth, PrintLevelSpec.For(printLevel).TargetIndexFontPx / 0.6);
 
-        var width = hand * tileWidth;
-        var height = vertical * tileWidth;
+        var width = widthUnits * tileWidth;
+        var height = heightUnits * tileWidth;
         // Centered when the board is narrower than the viewport. The offset then moves the
         // layout's minimum corner in by the 0.2 margin.
         var originX = Math.Max(0, (viewportWidth - width) / 2) + ((0.2 - minX) * tileWidth);
-        var originY = (scrollable ? Math.Max(0, (viewportHeight - height) / 2) : 0) + ((0.2 - minY) * tileWidth);
-        return new(printLevel, tileWidth, originX, originY, Math.Max(viewportWidth, width), Math.Max(scrollable ? viewportHeight : 0, height));
+        var originY = (heightLimited ? Math.Max(0, (viewportHeight - height) / 2) : 0) + ((0.2 - minY) * tileWidth);
+        return new(printLevel, tileWidth, originX, originY, Math.Max(viewportWidth, width), Math.Max(heightLimited ? viewportHeight : 0, height));
     }
 }

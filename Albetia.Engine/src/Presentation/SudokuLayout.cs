@@ -4,7 +4,7 @@ namespace Albetia.Engine.Presentation;
 public readonly record struct SudokuKeyLayout(SudokuKey Key, BoxRect Rect);
 
 /// <summary>
-/// Pure layout math for the Sudoku play board (no WPF types; native pixels).
+/// Pure layout math for the Sudoku play board (no UI types; native pixels).
 /// The caller only supplies the available content area; this chooses the board
 /// square size, the keypad arrangement for the available aspect ratio, spacing,
 /// and reports whether readable fonts still fit.
@@ -149,8 +149,8 @@ public sealed class SudokuLayout
 
         // Beside layout (13.4w x 9.6h) vs stacked layout (9.6w x 13.85h), in
         // squares. Target digits drive the minimum square size.
-        const double stackedWidthUnits = 13.4;
-        const double stackedHeightUnits = 9.6;
+        const double landscapeWidthUnits = 13.4;
+        const double landscapeHeightUnits = 9.6;
         const double portraitWidthUnits = 9.6;
         const double portraitHeightUnits = 13.85;
 
@@ -159,15 +159,15 @@ public sealed class SudokuLayout
         // 71.6.
         double Fit(double widthUnits, double heightUnits)
         {
-            var q = vw / widthUnits;
-            var r = heightLimited ? vh / heightUnits : double.PositiveInfinity;
-            return Math.Max(Math.Min(Math.Min(q, r), 96.0), minSquare);
+            var byWidth = vw / widthUnits;
+            var byHeight = heightLimited ? vh / heightUnits : double.PositiveInfinity;
+            return Math.Max(Math.Min(Math.Min(byWidth, byHeight), 96.0), minSquare);
         }
 
-        var landscapeSquare = Fit(stackedWidthUnits, stackedHeightUnits);
+        var landscapeSquare = Fit(landscapeWidthUnits, landscapeHeightUnits);
         var portraitSquare = Fit(portraitWidthUnits, portraitHeightUnits);
         // A half-pixel slack keeps rounding error from marking an exact fit as overflowing.
-        var landscapeBox = landscapeSquare * stackedWidthUnits <= vw + 0.5;
+        var landscapeBox = landscapeSquare * landscapeWidthUnits <= vw + 0.5;
         var portraitBox = portraitSquare * portraitWidthUnits <= vw + 0.5;
 
         // Choose the layout that fits the viewport width. If both fit,
@@ -186,23 +186,23 @@ public sealed class SudokuLayout
         {
             // Neither layout fits, so the narrower total width wins, since it overflows less
             // horizontally.
-            usePadBeside = landscapeSquare * stackedWidthUnits
+            usePadBeside = landscapeSquare * landscapeWidthUnits
                            < portraitSquare * portraitWidthUnits;
         }
 
         var boardSquare = usePadBeside ? landscapeSquare : portraitSquare;
-        var unitWidth = usePadBeside ? stackedWidthUnits : portraitWidthUnits;
-        var unitHeight = usePadBeside ? stackedHeightUnits : portraitHeightUnits;
+        var unitWidth = usePadBeside ? landscapeWidthUnits : portraitWidthUnits;
+        var unitHeight = usePadBeside ? landscapeHeightUnits : portraitHeightUnits;
 
         var boxWidth = boardSquare * unitWidth;
         var boxHeight = boardSquare * unitHeight;
         // Centers the box horizontally; when the box overflows the offset stays at zero instead of
         // going negative.
-        var rightSide = Math.Max(0.0, (vw - boxWidth) / 2.0);
+        var leftSide = Math.Max(0.0, (vw - boxWidth) / 2.0);
         var topSide = heightLimited ? Math.Max(0.0, (vh - boxHeight) / 2.0) : 0.0;
 
         // 0.30-square margin around the grid.
-        var gridX = rightSide + 0.3 * boardSquare;
+        var gridX = leftSide + 0.3 * boardSquare;
         var gridY = topSide + 0.3 * boardSquare;
         var keyGap = 0.15 * boardSquare;
 
@@ -215,11 +215,11 @@ public sealed class SudokuLayout
             // 3x3 digit pad with Clear and Notes rows below, centered on the grid.
             var keySize = Math.Max(boardSquare, 44.0);
             // The pad starts half a square to the right of the grid's right edge.
-            var padX = gridX + GridRowsUnit(boardSquare) + 0.5 * boardSquare;
+            var padX = gridX + GridSide(boardSquare) + 0.5 * boardSquare;
             var numbersHeight = 5 * keySize + 4 * keyGap;
             // The pad is centered vertically on the grid only when it is shorter; a taller pad
             // starts at the grid top and runs below it.
-            var numbersTop = gridY + Math.Max(0, (GridRowsUnit(boardSquare) - numbersHeight) / 2.0);
+            var numbersTop = gridY + Math.Max(0, (GridSide(boardSquare) - numbersHeight) / 2.0);
 
             for (var i = 0; i < 9; i++)
             {
@@ -242,10 +242,9 @@ public sealed class SudokuLayout
             // Num row / note row / action row under the grid. Keys are at
             // least 44 px tall for tap comfort.
             var stackKeySize = Math.Max(1.15 * boardSquare, 44.0);
-            // Five key widths plus four gaps span the 9-square grid width; this value is used as
-            // the key width, not as a gap.
-            var stackGap = (9 * boardSquare - 4 * keyGap) / 5.0;
-            var stackedTop = gridY + GridRowsUnit(boardSquare) + 0.5 * boardSquare;
+            // Five key widths plus four gaps span the 9-square grid width.
+            var stackKeyWidth = (9 * boardSquare - 4 * keyGap) / 5.0;
+            var stackedTop = gridY + GridSide(boardSquare) + 0.5 * boardSquare;
 
             // First five keys on the num row, remaining four on the note row.
             for (var i = 0; i < 9; i++)
@@ -255,17 +254,17 @@ public sealed class SudokuLayout
                 var col = i < 5 ? i : i - 5;
                 keys[i] = new SudokuKeyLayout(
                     (SudokuKey)digit,
-                    new BoxRect(gridX + col * (stackGap + keyGap), stackedTop + row * (stackKeySize + keyGap), stackGap, stackKeySize));
+                    new BoxRect(gridX + col * (stackKeyWidth + keyGap), stackedTop + row * (stackKeySize + keyGap), stackKeyWidth, stackKeySize));
             }
 
             // Clear on the note row, underneath the fifth digit.
             keys[9] = new SudokuKeyLayout(
                 SudokuKey.Clear,
-                new BoxRect(gridX + 4 * (stackGap + keyGap), stackedTop + stackKeySize + keyGap, stackGap, stackKeySize));
+                new BoxRect(gridX + 4 * (stackKeyWidth + keyGap), stackedTop + stackKeySize + keyGap, stackKeyWidth, stackKeySize));
             // Notes on the action row, spanning all columns.
             keys[10] = new SudokuKeyLayout(
                 SudokuKey.Notes,
-                new BoxRect(gridX, stackedTop + 2 * (stackKeySize + keyGap), GridRowsUnit(boardSquare), stackKeySize));
+                new BoxRect(gridX, stackedTop + 2 * (stackKeySize + keyGap), GridSide(boardSquare), stackKeySize));
 
             // The key rows may reach below the nominal box.
             boxHeight = Math.Max(
@@ -289,5 +288,5 @@ public sealed class SudokuLayout
             contentHeight);
     }
 
-    static double GridRowsUnit(double square) => 9 * square;
+    static double GridSide(double square) => 9 * square;
 }

@@ -1,7 +1,7 @@
 namespace Albetia.Engine.Presentation;
 
 /// <summary>
-/// Environment for <see cref="TableauLayout.Compute"/> (present-layer only; no WPF
+/// Input for <see cref="TableauLayout.Compute"/> (presentation only; no UI
 /// types).
 /// </summary>
 public readonly record struct TableauLayoutRequest(
@@ -108,8 +108,8 @@ public sealed record TableauLayout
         // In card widths: top margin, top row, face-down and face-up fans,
         // the last card and a bottom margin.
         var heightUnits = 0.1 + (request.HasTopRow ? cardAspect + 0.2 : 0.0)
-                              + System.Math.Max(0, request.LongestColumnFaceDown) * 0.12
-                              + System.Math.Max(0, request.LongestColumnFaceUp - 1) * fanFraction
+                              + Math.Max(0, request.LongestColumnFaceDown) * 0.12
+                              + Math.Max(0, request.LongestColumnFaceUp - 1) * fanFraction
                               + cardAspect
                               + 0.1;
 
@@ -120,27 +120,27 @@ public sealed record TableauLayout
         // byHeight as it is.
         if (request.HeightFitCardWidth > 0)
         {
-            byHeight = System.Math.Min(byHeight, request.HeightFitCardWidth);
+            byHeight = Math.Min(byHeight, request.HeightFitCardWidth);
         }
 
-        var cardWidth = System.Math.Min(System.Math.Min(byWidth, byHeight), 240.0);
+        var cardWidth = Math.Min(Math.Min(byWidth, byHeight), 240.0);
         var readableWidth = printLevel.TargetIndexFontPx / indexRatio;
         // Only when height alone made the cards unreadable does the width fit raise the card up to
         // readable size, so the layout then scrolls vertically instead of shrinking text.
         if (cardWidth < readableWidth && byHeight < byWidth)
         {
-            cardWidth = System.Math.Min(System.Math.Min(byWidth, readableWidth), 240.0);
+            cardWidth = Math.Min(Math.Min(byWidth, readableWidth), 240.0);
         }
 
         // The 24 px floor is applied last and can override the 240 cap only when the viewport
         // width is tiny.
-        cardWidth = System.Math.Max(cardWidth, 24.0);
+        cardWidth = Math.Max(cardWidth, 24.0);
 
         var columnGap = 0.06 * cardWidth;
         var contentWidth = cardWidth * columnUnits;
         // Extra width is split evenly as side margins, never less than 0.1 card width; when the
         // cards overflow the margin stays at that minimum.
-        var sideMargin = System.Math.Max(0.1 * cardWidth, (request.ViewportWidth - columns * cardWidth - (columns - 1) * columnGap) / 2.0);
+        var sideMargin = Math.Max(0.1 * cardWidth, (request.ViewportWidth - columns * cardWidth - (columns - 1) * columnGap) / 2.0);
         var contentHeight = cardWidth * heightUnits;
         var indexFontSize = indexRatio * cardWidth;
 
