@@ -139,7 +139,7 @@ public static class MahjongDealer
                 free.Clear();
                 foreach (int place in usedPlaces)
                 {
-                    if (present[place] && MahjongDealer.IsFree(layout, present, place))
+                    if (present[place] && IsFree(layout, present, place))
                     {
                         free.Add(place);
                     }

@@ -157,11 +157,11 @@ public sealed partial class MahjongGame
         }
 
         int pairs = 0;
-        foreach (int empty in shown.Values)
+        foreach (int copies in shown.Values)
         {
             // Each kind with n free copies gives n(n-1)/2 pairs; three free of one kind gives 3,
             // not 1.
-            pairs += empty * (empty - 1) / 2;
+            pairs += copies * (copies - 1) / 2;
         }
 
         return pairs;
@@ -290,7 +290,7 @@ public sealed partial class MahjongGame
             var tile = target[place];
             if (_tiles[place] != tile)
             {
-                steps.Add(new MahjongStep(place, _tiles[place], target[place]));
+                steps.Add(new MahjongStep(place, _tiles[place], tile));
             }
         }
 

@@ -46,12 +46,12 @@ public static class MoveRules
 
     public static bool CanBuildOnFoundation(Pile foundation, Card card) =>
         foundation.Top is { } top
-            ? top.Card.Suit == card.Suit && (int)top.Card.Rank + 1 == (int)card.Rank
+            ? top.Card.Suit == card.Suit && top.Card.Rank + 1 == card.Rank
             : card.Rank == Rank.Ace; // any ace may start any foundation: suits are not distinguished here
 
     public static bool CanBuildOnTableauCard(TableauBuild build, Card onto, Card card)
     {
-        if ((int)onto.Rank != (int)card.Rank + 1)
+        if (onto.Rank != card.Rank + 1)
         {
             return false;
         }

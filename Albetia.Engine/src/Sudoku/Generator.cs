@@ -101,14 +101,14 @@ public static class SudokuGenerator
 
             // Squares 0 to 40 paired with 80 - a cover all 81 squares in 180-degree rotational
             // pairs. For example, 0 pairs with 80 and 40 pairs with itself.
-            int[] rowMirrors = new int[41];
+            int[] mirrorPairs = new int[41];
             for (int i = 0; i < 41; i++)
             {
-                rowMirrors[i] = i;
+                mirrorPairs[i] = i;
             }
-            Shuffle.FisherYates(rowMirrors.AsSpan(), random);
+            Shuffle.FisherYates(mirrorPairs.AsSpan(), random);
 
-            foreach (int a in rowMirrors)
+            foreach (int a in mirrorPairs)
             {
                 TryTakeAway(a, 80 - a);
             }

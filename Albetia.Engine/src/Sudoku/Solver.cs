@@ -68,12 +68,12 @@ public static partial class SudokuSolver
                 }
             }
 
-            if (applied is not SudokuTechnique technique2)
+            if (applied is not SudokuTechnique used)
             {
                 break;
             }
 
-            hardest = technique2 > hardest ? technique2 : hardest;
+            hardest = used > hardest ? used : hardest;
         }
 
         // Hardest starts at NakedSingle even when nothing was needed, and it is only meaningful
@@ -250,7 +250,7 @@ public static partial class SudokuSolver
                 int[] squares = SudokuGrid.Units[unit];
                 // Units 18 and up are boxes, checked against one row or column. Rows and columns
                 // are checked against one box.
-                bool alongRow = unit >= 18;
+                bool isBox = unit >= 18;
                 for (int digit = 1; digit <= 9; digit++)
                 {
                     int bit = 1 << digit;
@@ -276,15 +276,15 @@ public static partial class SudokuSolver
                     }
 
                     int[]? eliminateIn = null;
-                    if (alongRow && SudokuGrid.Count(rows) == 1)
+                    if (isBox && SudokuGrid.Count(rows) == 1)
                     {
                         eliminateIn = SudokuGrid.Units[SudokuGrid.First(rows)];
                     }
-                    else if (alongRow && SudokuGrid.Count(columns) == 1)
+                    else if (isBox && SudokuGrid.Count(columns) == 1)
                     {
                         eliminateIn = SudokuGrid.Units[9 + SudokuGrid.First(columns)];
                     }
-                    else if (!alongRow && SudokuGrid.Count(boxes) == 1)
+                    else if (!isBox && SudokuGrid.Count(boxes) == 1)
                     {
                         eliminateIn = SudokuGrid.Units[18 + SudokuGrid.First(boxes)];
                     }
@@ -312,31 +312,31 @@ public static partial class SudokuSolver
         bool NakedSubsets(int size)
         {
             bool progress = false;
-            Span<int> ofUnit = stackalloc int[9];
+            Span<int> open = stackalloc int[9];
             foreach (int[] unit in SudokuGrid.Units)
             {
-                int ofCandidates = 0;
+                int openCount = 0;
                 for (int i = 0; i < 9; i++)
                 {
                     int mask = _candidates[unit[i]];
-                    int knowing = SudokuGrid.Count(mask);
+                    int count = SudokuGrid.Count(mask);
                     // Only empty squares with between 2 and size candidates can belong to a subset
                     // of that size.
-                    if (Values[unit[i]] == 0 && knowing >= 2 && knowing <= size)
+                    if (Values[unit[i]] == 0 && count >= 2 && count <= size)
                     {
-                        ofUnit[ofCandidates++] = i;
+                        open[openCount++] = i;
                     }
                 }
-                foreach (int subset in Combinations(ofCandidates, size))
+                foreach (int subset in Combinations(openCount, size))
                 {
                     int union = 0;
                     int positions = 0;
-                    for (int s = 0; s < ofCandidates; s++)
+                    for (int s = 0; s < openCount; s++)
                     {
                         if ((subset & (1 << s)) != 0)
                         {
-                            union |= _candidates[unit[ofUnit[s]]];
-                            positions |= 1 << ofUnit[s];
+                            union |= _candidates[unit[open[s]]];
+                            positions |= 1 << open[s];
                         }
                     }
                     // Count(union) == size means the chosen squares hold exactly size numbers
@@ -363,11 +363,11 @@ public static partial class SudokuSolver
         bool HiddenSubsets(int size)
         {
             bool progress = false;
-            Span<int> number = stackalloc int[9];
-            Span<int> ofNumber = stackalloc int[9];
+            Span<int> digits = stackalloc int[9];
+            Span<int> placesOf = stackalloc int[9];
             foreach (int[] unit in SudokuGrid.Units)
             {
-                int ofSquares = 0;
+                int digitCount = 0;
                 for (int digit = 1; digit <= 9; digit++)
                 {
                     int bit = 1 << digit;
@@ -381,33 +381,33 @@ public static partial class SudokuSolver
                             positions |= 1 << i;
                         }
                     }
-                    int going = SudokuGrid.Count(positions);
+                    int count = SudokuGrid.Count(positions);
                     // A number that can go in only one square is left to hidden singles.
-                    if (!placed && going >= 2 && going <= size)
+                    if (!placed && count >= 2 && count <= size)
                     {
-                        number[ofSquares] = digit;
-                        ofNumber[ofSquares++] = positions;
+                        digits[digitCount] = digit;
+                        placesOf[digitCount++] = positions;
                     }
                 }
-                foreach (int subset in Combinations(ofSquares, size))
+                foreach (int subset in Combinations(digitCount, size))
                 {
-                    int onSquares = 0;
+                    int covered = 0;
                     int numbers = 0;
-                    for (int s = 0; s < ofSquares; s++)
+                    for (int s = 0; s < digitCount; s++)
                     {
                         if ((subset & (1 << s)) != 0)
                         {
-                            onSquares |= ofNumber[s];
-                            numbers |= 1 << number[s];
+                            covered |= placesOf[s];
+                            numbers |= 1 << digits[s];
                         }
                     }
-                    if (SudokuGrid.Count(onSquares) != size)
+                    if (SudokuGrid.Count(covered) != size)
                     {
                         continue;
                     }
                     for (int i = 0; i < 9; i++)
                     {
-                        if ((onSquares & (1 << i)) != 0)
+                        if ((covered & (1 << i)) != 0)
                         {
                             // The chosen squares keep only the subset's numbers. For example, with
                             // numbers 3 and 7 the mask removes every other bit from 1 to 9.
@@ -425,7 +425,7 @@ public static partial class SudokuSolver
         bool XWings()
         {
             bool progress = false;
-            Span<int> features = stackalloc int[9];
+            Span<int> placesByLine = stackalloc int[9];
             for (int digit = 1; digit <= 9; digit++)
             {
                 int bit = 1 << digit;
@@ -445,12 +445,12 @@ public static partial class SudokuSolver
                                 positions |= 1 << along;
                             }
                         }
-                        features[line] = positions;
+                        placesByLine[line] = positions;
                     }
 
                     for (int first = 0; first < 9; first++)
                     {
-                        if (SudokuGrid.Count(features[first]) != 2)
+                        if (SudokuGrid.Count(placesByLine[first]) != 2)
                         {
                             continue;
                         }
@@ -458,13 +458,13 @@ public static partial class SudokuSolver
                         {
                             // Equal masks with exactly two bits mean the number's two places line
                             // up in the same two positions.
-                            if (features[second] != features[first])
+                            if (placesByLine[second] != placesByLine[first])
                             {
                                 continue;
                             }
                             for (int across = 0; across < 9; across++)
                             {
-                                if ((features[first] & (1 << across)) == 0)
+                                if ((placesByLine[first] & (1 << across)) == 0)
                                 {
                                     continue;
                                 }
