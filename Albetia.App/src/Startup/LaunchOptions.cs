@@ -78,7 +78,7 @@ public sealed record LaunchOptions
         {
             return this;
         }
-        var from = new List<KeyValuePair<string, string?>>();
+        var settings = new List<KeyValuePair<string, string?>>();
         foreach (var entry in query.Split('&', StringSplitOptions.RemoveEmptyEntries))
         {
             var equals = entry.IndexOf('=');
@@ -87,11 +87,11 @@ public sealed record LaunchOptions
             // never reaches Apply.
             if (name is "print" or "fourcolor" or "contrast")
             {
-                from.Add(new KeyValuePair<string, string?>(
+                settings.Add(new KeyValuePair<string, string?>(
                     name, equals < 0 ? null : entry[(equals + 1)..]));
             }
         }
-        return Apply(this, from);
+        return Apply(this, settings);
     }
 
     /// <summary>
@@ -111,11 +111,11 @@ public sealed record LaunchOptions
         {
             return Default;
         }
-        var from = Default;
+        var options = Default;
         // The site's own hostname picks its chrome.
         if (uri.Host.Contains("welrivel", StringComparison.OrdinalIgnoreCase))
         {
-            from = @from with { Brand = Brand.WelriVel };
+            options = options with { Brand = Brand.WelriVel };
         }
         var query = new List<KeyValuePair<string, string?>>();
         foreach (var entry in uri.Query.TrimStart('?').Split('&', StringSplitOptions.RemoveEmptyEntries))
@@ -127,12 +127,11 @@ public sealed record LaunchOptions
             var value = equals < 0 ? null : Uri.UnescapeDataString(entry[(equals + 1)..].Replace('+', ' '));
             query.Add(new KeyValuePair<string, string?>(name, value));
         }
-        return Apply(from, query);
+        return Apply(options, query);
     }
 
-    private static LaunchOptions Apply(LaunchOptions from, IEnumerable<KeyValuePair<string, string?>> query)
+    private static LaunchOptions Apply(LaunchOptions options, IEnumerable<KeyValuePair<string, string?>> query)
     {
-        var options = from;
         foreach (var (rawName, raw) in query)
         {
             var name = rawName.Trim().ToLowerInvariant();
@@ -169,10 +168,9 @@ public sealed record LaunchOptions
                     }
                     break;
                 case "print":
-                    var level = default(PrintLevel);
                     // An unreadable print value changes nothing and does not mark the display
                     // settings as given.
-                    if (PrintLevelSpec.TryParse(raw, out level))
+                    if (PrintLevelSpec.TryParse(raw, out var level))
                     {
                         options = options with { PrintLevel = level, HasDisplaySettings = true };
                     }

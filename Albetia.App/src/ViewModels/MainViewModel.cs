@@ -72,7 +72,7 @@ public partial class MainViewModel : ObservableObject
         DealText = _session.Number.ToString(CultureInfo.InvariantCulture);
         // A heading goes on the first entry and wherever the family differs from the entry before.
         // A family that appears in two separate runs in the catalog gets a heading for each run.
-        Games = Engine.GameCatalog.All.Select((game, index) => new GameChoice(this, game, Blurbs.GetValueOrDefault(game.Id, string.Empty), index == 0 || Engine.GameCatalog.All[index - 1].Family != game.Family ? FamilyHeading(game.Family) : null)).ToArray();
+        Games = GameCatalog.All.Select((game, index) => new GameChoice(this, game, Blurbs.GetValueOrDefault(game.Id, string.Empty), index == 0 || GameCatalog.All[index - 1].Family != game.Family ? FamilyHeading(game.Family) : null)).ToArray();
 
         // Apply the appearance straight away, so the window does not wait for the user
         AppearanceService.Apply(PrintLevel, HighContrast);
@@ -86,7 +86,7 @@ public partial class MainViewModel : ObservableObject
     public Brand Brand { get; }
 
     /// <summary>
-    /// Any brand other than LargePrintGames shows the second name.
+    /// Any brand other than WelriVel shows the second name.
     /// </summary>
     public string BrandName => Brand == Brand.WelriVel ? "Large Print Games" : "Do Not Disturb Me Games";
 
@@ -302,7 +302,7 @@ public partial class MainViewModel : ObservableObject
         {
             DealText = _session.Number.ToString(CultureInfo.InvariantCulture);
             // With the invariant culture and N0 this reads "Game numbers go from 1 to 1,000,000."
-            Message = string.Create(CultureInfo.InvariantCulture, $"Game numbers go from {1} to {MaximumDeal:N0}.");
+            Message = string.Create(CultureInfo.InvariantCulture, $"Game numbers go from 1 to {MaximumDeal:N0}.");
             ScreenReader.Say(Message);
         }
     }
@@ -329,9 +329,9 @@ public partial class MainViewModel : ObservableObject
     private void StartGame(GameInfo info, int deal, string message = null)
     {
         // Say that Undo leads back only when an unfinished game is being left.
-        var set = _session.HasProgress && !_session.IsWon;
+        var leavingUnfinished = _session.HasProgress && !_session.IsWon;
         // An explicit message, as from Restart, replaces the Undo hint.
-        SwitchTo(GameSessions.Start(info, deal), message ?? (set ? "New game dealt. Undo takes you back to the game you left." : null));
+        SwitchTo(GameSessions.Start(info, deal), message ?? (leavingUnfinished ? "New game dealt. Undo takes you back to the game you left." : null));
     }
 
     private void SwitchTo(GameSession session, string message)
@@ -389,17 +389,17 @@ public partial class MainViewModel : ObservableObject
         var variant = options.HasVariant ? options.Variant
             : GameStore.Get("last-game") ?? options.Variant;
 
-        var info = Engine.GameCatalog.Find(variant);
+        var info = GameCatalog.Find(variant);
         if (info is null)
         {
             // A family name rather than a full game id.
-            var family = Engine.GameCatalog.FindFamily(variant);
+            var family = GameCatalog.FindFamily(variant);
             // A family name opens the last game played in that family. If there is none, it opens
             // that family's default, which may differ on a narrow screen. A name that is neither a
             // game nor a family opens the catalog default.
             info = family is { } f
-                ? Engine.GameCatalog.Find(GameStore.Get(LastOfFamilyKey(f))) ?? Engine.GameCatalog.DefaultOf(f, options.NarrowScreen)
-                : Engine.GameCatalog.Default;
+                ? GameCatalog.Find(GameStore.Get(LastOfFamilyKey(f))) ?? GameCatalog.DefaultOf(f, options.NarrowScreen)
+                : GameCatalog.Default;
         }
 
         var saved = Saved(info);
