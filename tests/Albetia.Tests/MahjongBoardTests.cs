@@ -146,7 +146,7 @@ public class MahjongBoardTests
         using var bitmap = new RenderTargetBitmap(new PixelSize(100, 110));
         using (var context = bitmap.CreateDrawingContext())
             TilePainter.DrawTile(context, new MahjongTile(TileSuit.Circles, 5), new Rect(10, 10, 60, 78), side: 8,
-                label: 12, MahjongPalette.Get(false), Brushes.White);
+                labelSize: 12, MahjongPalette.Get(false), Brushes.White);
         var pixel = new byte[4];
         var pinned = GCHandle.Alloc(pixel, GCHandleType.Pinned);
         bitmap.CopyPixels(new PixelRect(76, 26, 1, 1), pinned.AddrOfPinnedObject(), 4, 4);

@@ -132,13 +132,13 @@ public static class CardPainter
 		var indexCentreY = bounds.Y + cornerHalf + rank.Baseline - indexSize * 0.35;
 		// The pip follows the rank's scaled width so a squeezed label such as "10" does not leave
 		// a gap.
-		var indexCentreX = bounds.X + indexPad + rank.Width * rankScale + cornerGap;
-		DrawSuit(context, card.Suit, new Rect(indexCentreX, indexCentreY - pip / 2, pip, pip), suitBrush);
+		var pipX = bounds.X + indexPad + rank.Width * rankScale + cornerGap;
+		DrawSuit(context, card.Suit, new Rect(pipX, indexCentreY - pip / 2, pip, pip), suitBrush);
 
 		// Only the area below the fan offset is decorated, as upper cards in a fanned pile cover
 		// the rest.
-		var actionTop = bounds.Y + layout.FanOffset;
-		var center = new Rect(bounds.X, actionTop, width, Math.Max(0, bounds.Bottom - actionTop));
+		var centerTop = bounds.Y + layout.FanOffset;
+		var center = new Rect(bounds.X, centerTop, width, Math.Max(0, bounds.Bottom - centerTop));
 		// Too short to hold a legible centre figure, so only the corner index is drawn.
 		if (center.Height < width * 0.2)
 			return;
@@ -160,9 +160,9 @@ public static class CardPainter
 			default:
 				// Number cards get a single centred suit, capped by 60% of the width and 62% of
 				// the height.
-				var pad = Math.Min(center.Width * 0.6, center.Height * 0.62);
+				var pipSize = Math.Min(center.Width * 0.6, center.Height * 0.62);
 				DrawSuit(context, card.Suit,
-					new Rect(center.X + (width - pad) / 2, center.Y + (center.Height - pad) / 2, pad, pad), suitBrush);
+					new Rect(center.X + (width - pipSize) / 2, center.Y + (center.Height - pipSize) / 2, pipSize, pipSize), suitBrush);
 				break;
 		}
 	}

@@ -274,12 +274,12 @@ public sealed partial class GameBoard : Control
             else if (pile.Id.Kind == PileKind.Stock && game.Variant.StockDeal == StockDeal.OneToEachColumn)
             {
                 // How many rounds the stock still deals across the columns.
-                int pile0 = (model.Count + state.Tableau.Count - 1) / state.Tableau.Count;
+                int rounds = (model.Count + state.Tableau.Count - 1) / state.Tableau.Count;
 
                 CardPainter.DrawBackLabel(
                     aContext,
                     ToRect(layout.CardRect(model, model.Count - 1)),
-                    pile0.ToString(CultureInfo.InvariantCulture),
+                    rounds.ToString(CultureInfo.InvariantCulture),
                     counterSize,
                     palette);
             }
@@ -624,9 +624,9 @@ public sealed partial class GameBoard : Control
                 {
                     // A step that takes more cards than the pile holds makes GetRange throw
                     // ArgumentOutOfRangeException, which the catch below handles.
-                    List<(PileId, int)> nav = positions[move.From];
-                    List<(PileId, int)> picked = nav.GetRange(nav.Count - move.Count, move.Count);
-                    nav.RemoveRange(nav.Count - move.Count, move.Count);
+                    List<(PileId, int)> source = positions[move.From];
+                    List<(PileId, int)> picked = source.GetRange(source.Count - move.Count, move.Count);
+                    source.RemoveRange(source.Count - move.Count, move.Count);
                     positions[move.To].AddRange(picked);
                 }
             }
@@ -918,18 +918,16 @@ public sealed partial class GameBoard : Control
 
         return result;
 
-        string Describe(Pile aFound, int aFoundIndex)
+        string Describe(Pile aFound, int aIndex)
         {
-            Pile found = aFound;
-            int index = aFoundIndex;
             string line = name;
 
             // A face-down card is announced by its pile name only.
-            if (found[index].FaceUp)
+            if (aFound[aIndex].FaceUp)
             {
-                line += ", " + found[index].Card.AccessibleName.ToLowerInvariant();
+                line += ", " + aFound[aIndex].Card.AccessibleName.ToLowerInvariant();
 
-                int onTop = found.Count - 1 - index;
+                int onTop = aFound.Count - 1 - aIndex;
 
                 if (onTop > 0)
                 {

@@ -128,7 +128,7 @@ namespace Albetia.App.Controls
                     : palette.BlockedFace;
                 IPen? edge = session.Selected == index ? pickedOutline : matches.Contains(index) ? outline : null;
                 TilePainter.DrawTile(context, tile, ToRect(layout.TileRect(game.Layout.Positions[index])),
-                    side: layout.Depth, label: layout.LabelFontSize, palette, face, edge);
+                    side: layout.Depth, labelSize: layout.LabelFontSize, palette, face, edge);
             }
 
             if (_cursor is { } cursor)

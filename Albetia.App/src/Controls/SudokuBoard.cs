@@ -134,10 +134,10 @@ namespace Albetia.App.Controls
             // grid and the selected square.
             string message = _introduced
                 ? $"Sudoku grid. {session.Describe(session.Selected)}"
-                : string.Create(CultureInfo.InvariantCulture, $"{session.Info.Name}, game {session.Number}. {"Sudoku grid"}. ") +
+                : string.Create(CultureInfo.InvariantCulture, $"{session.Info.Name}, game {session.Number}. Sudoku grid. ") +
                   "Arrow keys choose a square, 1 to 9 write a number, Delete rubs it " +
                   $"out and N turns notes on and off. {session.Describe(session.Selected)}" +
-                  $". Tab reaches the buttons.";
+                  ". Tab reaches the buttons.";
             ScreenReader.Say(message);
             _introduced = true;
         }
@@ -319,9 +319,9 @@ namespace Albetia.App.Controls
             var ring = layout.SquareRect(selected);
             // Deflating by half the stroke keeps the ring inside the square, so it does not spill
             // into neighbours.
-            double stroke2 = Math.Max(3, square * 0.08);
-            context.DrawRectangle(null, new Pen(palette.SelectedOutline, stroke2),
-                new Rect(ring.X, ring.Y, ring.Width, ring.Height).Deflate(stroke2 / 2),
+            double ringStroke = Math.Max(3, square * 0.08);
+            context.DrawRectangle(null, new Pen(palette.SelectedOutline, ringStroke),
+                new Rect(ring.X, ring.Y, ring.Width, ring.Height).Deflate(ringStroke / 2),
                 square * 0.06, square * 0.06);
         }
 

@@ -33,9 +33,9 @@ public static class TilePainter
 
     /// <summary>画一张牌。</summary>
     /// <param name="side">侧面投影在 X/Y 两轴的偏移量，作用于已经算好的牌格矩形</param>
-    /// <param name="label">标签字号</param>
+    /// <param name="labelSize">标签字号</param>
     public static void DrawTile(DrawingContext ctx, MahjongTile tile, Rect cell, double side,
-                           double label, MahjongPalette pal, IBrush face, IPen? edge = null)
+                           double labelSize, MahjongPalette pal, IBrush face, IPen? edge = null)
     {
         var w = cell.Width;
         // Corner radius and side bevel are both 8% of the tile width.
@@ -70,14 +70,14 @@ public static class TilePainter
         var suitLabel = tile.Label;
         if (suitLabel != null)
         {
-            var labelText = BoardText.Get(suitLabel, label, ink, true);
+            var labelText = BoardText.Get(suitLabel, labelSize, ink, true);
             ctx.DrawText(labelText, new Point(cell.X + pad, cell.Y + pad * 0.4));
 
             // 几何放在右下角。
-            const double belowLabel = 0.62; // picture 占牌宽的比
+            const double pictureRatio = 0.62; // picture 占牌宽的比
             // The picture must fit both 62% of the width and the height left after padding and the
             // label; for a 60×80 cell with label 12, pad is 4.8, giving min(37.2, 61.4) = 37.2.
-            var pictureSize = Math.Min(w * belowLabel, cell.Height - (pad * 2) - label * 0.75);
+            var pictureSize = Math.Min(w * pictureRatio, cell.Height - (pad * 2) - labelSize * 0.75);
             var pictureX = cell.Right - pad - pictureSize;
             var pictureY = cell.Bottom - pad - pictureSize;
             DrawPicture(ctx, tile, new Rect(pictureX, pictureY, pictureSize, pictureSize), ink);
@@ -165,11 +165,11 @@ public static class TilePainter
 
                 default: // 其他：圆心 + 八道光芒
                     ctx.DrawEllipse(ink, null, new Point(50, 50), 22, 22);
-                    var petal = new Pen(ink, 8, lineCap: PenLineCap.Round);
+                    var ray = new Pen(ink, 8, lineCap: PenLineCap.Round);
                     for (var i = 0; i < 8; i++)
                     {
                         var a = i * Math.PI / 4;
-                        ctx.DrawLine(petal,
+                        ctx.DrawLine(ray,
                             new Point(50 + 32 * Math.Cos(a), 50 + 32 * Math.Sin(a)),
                             new Point(50 + 45 * Math.Cos(a), 50 + 45 * Math.Sin(a)));
                     }
