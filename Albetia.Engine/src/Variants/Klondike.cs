@@ -29,8 +29,8 @@ public static class Klondike
 
     /// <summary>
     /// Row by row across the remaining columns: column n gets n+1 cards, and only the last card
-    /// placed in each column, the first of its row, is face up. That uses 28 cards and leaves 24 for
-    /// the stock.
+    /// placed in each column, the first of its row, is face up. That uses 28 cards and leaves 24
+    /// for the stock.
     /// </summary>
     private static GameState Deal(Variant variant, int dealNumber)
     {
